@@ -160,6 +160,7 @@ namespace UsbStudy
         /// </summary>
         private string GetIntString(int[] data, int start,int len)
         {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             Encoding sjis = Encoding.GetEncoding("Shift_JIS");
 
             byte[] disp = new byte[len];
@@ -367,8 +368,8 @@ namespace UsbStudy
             // The tag is little-endian. For example, bytes 01,00,00,00 give ID 1.
             str += GetHex2(data[7]) + "\t\tCBWのID番号(" + ((data[7]<<24)+(data[6]<<16)+(data[5]<<8)+(data[4])).ToString() + ")\r\n";
             for (i = 8; i < 11; i++) str += GetHex2(data[i]) + ",";
-            // The printed value is built from bytes 8 and 9 only, low byte first.
-            str += GetHex2(data[11]) + "\t\tデータの長さ(" + ((data[9] << 8) + data[8]).ToString() + ")\r\n";
+            // Little-endian like the tag.
+            str += GetHex2(data[11]) + "\t\tデータの長さ(" + ((data[11] << 24) + (data[10] << 16) + (data[9] << 8) + data[8]).ToString() + ")\r\n";
             // Any non-zero byte is shown as IN.
             str += GetHex2(data[12]) + "\t\tデータ転送方向(" + (data[12] != 0 ? "IN" : "OUT") + ")\r\n";
             str += GetHex2(data[13]) + "\t\tユニット番号(" + data[13].ToString() + ")\r\n";
@@ -381,9 +382,8 @@ namespace UsbStudy
                   //'REQUEST SENSE'
             case 0x03:
                     str += GetHex2(data[15]) + "\t\tREQUEST SENSEコマンドコード(" + GetHex2(data[15]) + "h)\r\n\r\n";
-                    // The unit number shown is taken from the top three bits of byte 13, not from
-                    // byte 16 itself.
-                    str += GetHex2(data[16]) + "\t\t論理ユニット番号(" + (data[13]>>5).ToString() + ")\r\n";
+                    // The unit number is the top three bits of byte 16.
+                    str += GetHex2(data[16]) + "\t\t論理ユニット番号(" + (data[16]>>5).ToString() + ")\r\n";
                     str += GetHex2(data[17]) + "\t\t予約(0)\r\n";
                     str += GetHex2(data[18]) + "\t\t予約(0)\r\n";
                     str += GetHex2(data[19]) + "\t\tアロケーション長(" + data[19].ToString() + ")\r\n";
@@ -398,7 +398,7 @@ namespace UsbStudy
                     // 'INQUIRY'
             case 0x12:
                     str += GetHex2(data[15]) + "\t\tINQUIRYコマンドコード(" + GetHex2(data[15]) + "h)\r\n";
-                    str += GetHex2(data[16]) + "\t\t論理ユニット番号(" + (data[13]>>5).ToString() + ")\r\n";
+                    str += GetHex2(data[16]) + "\t\t論理ユニット番号(" + (data[16]>>5).ToString() + ")\r\n";
                     str += GetHex2(data[17]) + "\t\tページコード(" + data[17].ToString() + ")\r\n";
                     str += GetHex2(data[18]) + "\t\t予約(0)\r\n";
                     str += GetHex2(data[19]) + "\t\tアロケーション長(" + data[19].ToString() + ")\r\n";
@@ -413,7 +413,7 @@ namespace UsbStudy
                     // 'READ CAPACITY(10)'
             case 0x25:
                     str += GetHex2(data[15]) + "\t\tREAD CAPACITY(10)コマンドコード(" + GetHex2(data[15]) + "h)\r\n\r\n";
-                    str += GetHex2(data[16]) + "\t\t論理ユニット番号(" + (data[13]>>5).ToString() + ")\r\n";
+                    str += GetHex2(data[16]) + "\t\t論理ユニット番号(" + (data[16]>>5).ToString() + ")\r\n";
                     for (i=17;i<20;i++) str += GetHex2(data[i]) + ",";
                     // SCSI fields are big-endian, unlike the CBW header. For example, 00,00,01,00
                     // gives LBA 256.
@@ -439,7 +439,7 @@ namespace UsbStudy
                     str += GetHex2(data[15]) + "\t\tWRITE(10)コマンドコード(" + GetHex2(data[15]) + "h)\r\n\r\n";
                 }
 
-                str += GetHex2(data[16]) + "\t\t論理ユニット番号(" + (data[13]>>5).ToString() + ")\r\n";
+                str += GetHex2(data[16]) + "\t\t論理ユニット番号(" + (data[16]>>5).ToString() + ")\r\n";
                 for (i=17;i<20;i++) str += GetHex2(data[i]) + ",";
                 str += GetHex2(data[20]) + "\t\tLogical Block Address(" + ((data[17] << 24) + (data[18] << 16) + (data[19] << 8) + data[20]).ToString() + ")\r\n";
                 str += GetHex2(data[21]) + "\t\t予約(0)\r\n";
@@ -476,7 +476,7 @@ namespace UsbStudy
             for (i = 4; i < 7; i++) str += GetHex2(data[i]) + ",";
             str += GetHex2(data[7]) + "\t\tCBWのID番号(" + ((data[7] << 24) + (data[6] << 16) + (data[5] << 8) + (data[4])).ToString() + ")\r\n";
             for (i = 8; i < 11; i++) str += GetHex2(data[i]) + ",";
-            str += GetHex2(data[11]) + "\t\t未処理データ長さ(" + ((data[9] << 8) + data[8]).ToString() + ")\r\n";
+            str += GetHex2(data[11]) + "\t\t未処理データ長さ(" + ((data[11] << 24) + (data[10] << 16) + (data[9] << 8) + data[8]).ToString() + ")\r\n";
             // The status byte indexes the three-entry table directly, so only status values 0..2
             // are named.
             str += GetHex2(data[12]) + "\t\tステータス(" + CswItemTable[data[12]] + ")\r\n";
@@ -789,11 +789,11 @@ namespace UsbStudy
             while (i < data.Length)
             {
                 // In this code, type is the high nibble of the prefix, tag is bits 3..2 and size
-                // is bits 1..0. For example, 0x05 gives type 0, tag 1, size 1, which is shown as
-                // Usage Page.
+                // is bits 1..0, where size code 3 means four bytes. For example, 0x05 gives type 0,
+                // tag 1, size 1, which is shown as Usage Page.
                 type = data[i] >> 4;
                 tag = (data[i] >> 2) & 3;
-                size = data[i] & 3;
+                size = (data[i] & 3) == 3 ? 4 : data[i] & 3;
 
                 switch (tag)
                 {
