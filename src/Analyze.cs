@@ -204,8 +204,9 @@ namespace UsbStudy
         {
             int i = 0, j = 0;
 
-            // Scratch buffer. Only its first j entries are copied out at the end.
-            int[] dsp = new int[512];
+            // Scratch buffer. Each byte takes two characters, so it can't fill up. Only its first j
+            // entries are copied out at the end.
+            int[] dsp = new int[str.Length / 2];
 
             for (; i < str.Length; )
             {
@@ -217,7 +218,7 @@ namespace UsbStudy
                 {
                     char ch = str[i];
 
-                    if (IsHexNum(ch))
+                    if (IsHexNum(ch) && i + 1 < str.Length && IsHexNum(str[i + 1]))
                     {
                         // The high digit comes first. For example, "3f" gives 0x3f = 63.
                         dsp[j] = (HexNum(ch) << 4) + HexNum(str[i + 1]);
@@ -739,7 +740,8 @@ namespace UsbStudy
                         break;
                 }
                 // Advances by the descriptor's own length byte, so the next pass starts at the
-                // next descriptor's length field.
+                // next descriptor's length field. A length of 0 can't advance, so it ends the walk.
+                if (data[i] == 0) break;
                 i += data[i];
             }
             return str;

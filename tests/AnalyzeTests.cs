@@ -11,6 +11,7 @@ namespace UsbStudy.Tests
         public void HexToBinReadsPairsBetweenSpacesAndLineBreaks()
         {
             Assert.Equal(new[] { 0x0a, 0xff, 0x3f }, analyze.HexToBin("0a ff\r\n3f"));
+            Assert.Equal(600, analyze.HexToBin(string.Concat(Enumerable.Repeat("05 ", 600))).Length);
         }
 
         [Fact]
@@ -47,6 +48,8 @@ namespace UsbStudy.Tests
             Assert.Contains("81\tエンドポイント番号(1 IN)\r\n", text);
             Assert.Contains("03\t転送モード(インターラプト)\r\n", text);
             Assert.EndsWith("0a\t転送インターバル(10mS)\r\n", text);
+            Assert.EndsWith("\r\n00\tディスクリプタの長さ(0)\r\n00\tデスクリプタの種類(未知デスクリプタ)\r\n",
+                analyze.ParseDescriptor(analyze.HexToBin("09 02 0d 00 01 01 00 80 32 00 00 09 04"), 1));
         }
 
         [Fact]
@@ -210,6 +213,8 @@ namespace UsbStudy.Tests
             Assert.Equal("", analyze.ParseDescriptor(new int[17], 0));
             Assert.Equal(new[] { 0x0a }, analyze.HexToBin("0a Bf ff"));
             Assert.Equal(new[] { 0x0a }, analyze.HexToBin("0a,ff"));
+            Assert.Equal(new[] { 0x0a }, analyze.HexToBin("0a f"));
+            Assert.Equal(new[] { 0x0a }, analyze.HexToBin("0a f\r\n"));
         }
     }
 }
