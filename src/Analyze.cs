@@ -13,7 +13,7 @@ namespace UsbStudy
         /// Lookup string for one hex digit. Output is always lowercase, matching the lowercase-only
         /// input that HexToBin accepts.
         /// </summary>
-        private static string h = "0123456789abcdef";
+        private static string HexDigits = "0123456789abcdef";
 
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace UsbStudy
         private string GetHex1(int num)
         {
             num &= 0x000f;
-            return h.Substring(num & 0xf,1);
+            return HexDigits.Substring(num & 0xf,1);
         }
 
 
