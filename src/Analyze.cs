@@ -129,7 +129,6 @@ namespace UsbStudy
         /// </summary>
         private string GetHex1(int num)
         {
-            num &= 0x000f;
             return HexDigits.Substring(num & 0xf,1);
         }
 
