@@ -765,10 +765,10 @@ namespace UsbStudy
                 i++;
             }
 
-            if (size == 1 & num > 127) num -= 256;
+            if (size == 1 && num > 127) num -= 256;
             // Sign extension. For example, 0x8000 becomes -32768 and a single byte 0xff becomes
             // -1.
-            if (size == 2 & num > 32767) num -= 65536;
+            if (size == 2 && num > 32767) num -= 65536;
 
 
 
